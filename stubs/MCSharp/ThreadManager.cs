@@ -9,7 +9,7 @@ namespace MCSharp
     {
         private static int nextProcessor = -1;
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern int sched_setaffinity(int pid, IntPtr size, byte[] mask);
 
         /// <summary>
