@@ -16,9 +16,14 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
             return;
         }
 
-        Main_MCSharp_Wrapper(args);
-
-        Session.FinalizeIt();
+        try
+        {
+            Main_MCSharp_Wrapper(args);
+        }
+        finally
+        {
+            Session.FinalizeIt();
+        }
 
     }
 
@@ -45,21 +50,26 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
 
         fis = new FileStream(args[1],FileMode.Open, FileAccess.Read);
         sr = new StreamReader(fis);
-        // The first line holds the count, and each of the next N lines holds one integer.
-        N = Convert.ToInt32(sr.ReadLine());
-        Console.WriteLine("N = "+N);
-        arr = new int[N];
+        try
+        {
+            // The first line holds the count, and each of the next N lines holds one integer.
+            N = Convert.ToInt32(sr.ReadLine());
+            Console.WriteLine("N = "+N);
+            arr = new int[N];
 
-        start = DateTime.Now;
-        for(i=0;i<N;i++)
-            arr[i] = Convert.ToInt32(sr.ReadLine());
+            start = DateTime.Now;
+            for(i=0;i<N;i++)
+                arr[i] = Convert.ToInt32(sr.ReadLine());
 
-        finish = DateTime.Now;
+            finish = DateTime.Now;
 
-        Console.WriteLine("read_data: " + (finish-start).TotalSeconds + " sec.");
-
-        sr.Close();
-        fis.Close();
+            Console.WriteLine("read_data: " + (finish-start).TotalSeconds + " sec.");
+        }
+        finally
+        {
+            sr.Close();
+            fis.Close();
+        }
 
         q = new Quicksort();
 

@@ -36,6 +36,11 @@ public class QuicksortTests
             File.WriteAllLines("numbers.txt", new[] { input.Length.ToString() }.Concat(input.Select(v => v.ToString())));
             Quicksort.Main(new[] { "4", "numbers.txt" });
             Assert.Equal(input.OrderBy(v => v), File.ReadAllLines("Sorted.out").Select(int.Parse));
+
+            // A line that is not a number fails the run, and the input file is closed all the same.
+            File.WriteAllLines("bad.txt", new[] { "3", "5", "x", "1" });
+            Assert.Throws<FormatException>(() => Quicksort.Main(new[] { "4", "bad.txt" }));
+            File.Open("bad.txt", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         });
     }
 
