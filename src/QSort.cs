@@ -115,7 +115,7 @@ public class QSort : System.Runtime.Serialization.ISerializable
     }
 
      private void scangetStopsendStop() {
-       if (!(this.mcsharpBitMaskgetStopsendStop.match(0x3)))
+       if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStopsendStop)))
          return;
        this.mcsharpQueuegetStop.wakeup();
      }
@@ -125,8 +125,8 @@ public class QSort : System.Runtime.Serialization.ISerializable
       lock(mcsharpQueueHandlergetStop=this.mcsharpQueuegetStop)
         {
        this.sendStop.Enqueue(new object[0]);
-          if (!(this.mcsharpBitMaskgetStopsendStop.match(0x2))) {
-         this.mcsharpBitMaskgetStopsendStop.set(0x2);
+          if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop))) {
+         this.mcsharpBitMaskgetStopsendStop.set(mcsharp_mask_sendStop);
          this.scangetStopsendStop();
         }
         }
@@ -135,27 +135,27 @@ public class QSort : System.Runtime.Serialization.ISerializable
     public void mcsharpHandlergetStop() {
      object [] args;
      Monitor.Enter(this.mcsharpQueuegetStop);
-     bool waiting = this.mcsharpBitMaskgetStopsendStop.match(0x1);
+     bool waiting = this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStop);
      while (true)
       {
       if (waiting)
       {
         this.mcsharpQueuegetStop.yield(this.mcsharpQueuegetStop);
         if (this.mcsharpQueuegetStop.empty){ 
-          this.mcsharpBitMaskgetStopsendStop.clear(0x1); 
+          this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_getStop); 
         }
       }
-      if  ((this.mcsharpBitMaskgetStopsendStop.match(0x2)))
+      if  ((this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop)))
       {
       args = (object [])this.sendStop.Dequeue();
       if (this.sendStop.Count==0) {
-        this.mcsharpBitMaskgetStopsendStop.clear(0x2);
+        this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_sendStop);
       }
       this.scangetStopsendStop();
       Monitor.Exit(this.mcsharpQueuegetStop);
       return;
       }
-      this.mcsharpBitMaskgetStopsendStop.set(0x1);
+      this.mcsharpBitMaskgetStopsendStop.set(mcsharp_mask_getStop);
       waiting = true;
       }
     }

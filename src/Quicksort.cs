@@ -113,7 +113,7 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
     /// the mask 0x3 requires both.
     /// </summary>
     private void scangetStopsendStop() {
-        if (!(this.mcsharpBitMaskgetStopsendStop.match(0x3)))
+        if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStopsendStop)))
             return;
         this.mcsharpQueuegetStop.wakeup();
     }
@@ -128,8 +128,8 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
         lock(mcsharpQueueHandlergetStop=this.mcsharpQueuegetStop)
         {
             this.sendStop.Enqueue(new object[0]);
-            if (!(this.mcsharpBitMaskgetStopsendStop.match(0x2))) {
-                this.mcsharpBitMaskgetStopsendStop.set(0x2);
+            if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop))) {
+                this.mcsharpBitMaskgetStopsendStop.set(mcsharp_mask_sendStop);
                 this.scangetStopsendStop();
             }
         }
@@ -143,23 +143,23 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
     public void mcsharpHandlergetStop() {
         object [] args;
         Monitor.Enter(this.mcsharpQueuegetStop);
-        bool waiting = this.mcsharpBitMaskgetStopsendStop.match(0x1);
+        bool waiting = this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStop);
         while (true)
         {
             if (waiting)
             {
                 this.mcsharpQueuegetStop.yield(this.mcsharpQueuegetStop);
                 if (this.mcsharpQueuegetStop.empty) {
-                    this.mcsharpBitMaskgetStopsendStop.clear(0x1);
+                    this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_getStop);
                 }
             }
             // Bit 0x2 is cleared only when the last message is taken, so a backlog of several
             // sends still satisfies later calls one at a time.
-            if ((this.mcsharpBitMaskgetStopsendStop.match(0x2)))
+            if ((this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop)))
             {
                 args = (object [])this.sendStop.Dequeue();
                 if (this.sendStop.Count==0) {
-                    this.mcsharpBitMaskgetStopsendStop.clear(0x2);
+                    this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_sendStop);
                 }
                 // Rescans after taking a message so that another waiting reader is woken if both
                 // bits are still set.
@@ -167,7 +167,7 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
                 Monitor.Exit(this.mcsharpQueuegetStop);
                 return;
             }
-            this.mcsharpBitMaskgetStopsendStop.set(0x1);
+            this.mcsharpBitMaskgetStopsendStop.set(mcsharp_mask_getStop);
             waiting = true;
         }
     }
