@@ -121,8 +121,7 @@ public class QSort : System.Runtime.Serialization.ISerializable
      }
 
     [OneWay]public void mcsharpChannelsendStop() {
-      ThreadQ mcsharpQueueHandlergetStop;
-      lock(mcsharpQueueHandlergetStop=this.mcsharpQueuegetStop)
+      lock(this.mcsharpQueuegetStop)
         {
        this.sendStop.Enqueue(new object[0]);
           if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop))) {
@@ -133,7 +132,6 @@ public class QSort : System.Runtime.Serialization.ISerializable
     }
 
     public void mcsharpHandlergetStop() {
-     object [] args;
      Monitor.Enter(this.mcsharpQueuegetStop);
      bool waiting = this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStop);
      while (true)
@@ -147,7 +145,7 @@ public class QSort : System.Runtime.Serialization.ISerializable
       }
       if  ((this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop)))
       {
-      args = (object [])this.sendStop.Dequeue();
+      this.sendStop.Dequeue();
       if (this.sendStop.Count==0) {
         this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_sendStop);
       }
@@ -181,12 +179,12 @@ public class QSort : System.Runtime.Serialization.ISerializable
     }
     public QSort(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
-        Serialization.UnPack(info, context, (object) this);
+        Serialization.UnPack(info, context, this);
     }
 
     public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
-        Serialization.Pack(info, context, (object)this);
+        Serialization.Pack(info, context, this);
     }
 
     // MCSharp-specific generated code

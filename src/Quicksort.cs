@@ -124,8 +124,7 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
     /// not on every send. The queue lock keeps this in step with the handler.
     /// </summary>
     [OneWay]public void mcsharpChannelsendStop() {
-        ThreadQ mcsharpQueueHandlergetStop;
-        lock(mcsharpQueueHandlergetStop=this.mcsharpQueuegetStop)
+        lock(this.mcsharpQueuegetStop)
         {
             this.sendStop.Enqueue(new object[0]);
             if (!(this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop))) {
@@ -141,7 +140,6 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
     /// takes one message.
     /// </summary>
     public void mcsharpHandlergetStop() {
-        object [] args;
         Monitor.Enter(this.mcsharpQueuegetStop);
         bool waiting = this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_getStop);
         while (true)
@@ -157,7 +155,7 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
             // sends still satisfies later calls one at a time.
             if ((this.mcsharpBitMaskgetStopsendStop.match(mcsharp_mask_sendStop)))
             {
-                args = (object [])this.sendStop.Dequeue();
+                this.sendStop.Dequeue();
                 if (this.sendStop.Count==0) {
                     this.mcsharpBitMaskgetStopsendStop.clear(mcsharp_mask_sendStop);
                 }
@@ -193,12 +191,12 @@ public class Quicksort : System.Runtime.Serialization.ISerializable
     }
     public Quicksort(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
-        Serialization.UnPack(info, context, (object) this);
+        Serialization.UnPack(info, context, this);
     }
 
     public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
-        Serialization.Pack(info, context, (object)this);
+        Serialization.Pack(info, context, this);
     }
 
     // MCSharp-specific generated code
